@@ -301,7 +301,7 @@ namespace gView.ArcGis.Geodatabase
                     if (r is gvFeature)
                     {
                         ((gvFeature)r).Deleted = true;
-                        Store();
+                        ((gvFeature)r).Store();
                     }
                 }
                 Rows.RemoveAll();

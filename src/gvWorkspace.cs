@@ -5,6 +5,7 @@ using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.esriSystem;
 using gView.Framework.system;
+using gView.Framework.FDB;
 using System.Runtime.InteropServices;
 using Geometry = ESRI.ArcGIS.Geometry;
 using DataSourcesFile = gView.DataSources.File10;
@@ -205,6 +206,322 @@ namespace gView.ArcGis.Geodatabase
 
         #endregion
     }
+    #endregion
+
+    #region gvFeatureWorkspace
+
+    [Guid("3B0E8E2A-6C1D-4B7E-9F57-2D5C8A41E6B3"), ClassInterface(ClassInterfaceType.None)]
+    public class gvFeatureWorkspace : IWorkspace, IFeatureWorkspace, IWorkspaceEdit
+    {
+        private gvWorkspaceName _name;
+        private gvFeatureDataset _dataset;
+        private Dictionary<string, gvFeatureClass> _classes = new Dictionary<string, gvFeatureClass>();
+        private bool _isBeingEdited = false;
+
+        private gvFeatureWorkspace(gvWorkspaceName name)
+        {
+            _name = name;
+            _dataset = new gvFeatureDataset(this, name.config.Dataset);
+        }
+
+        public static IWorkspace Create(gvWorkspaceName name)
+        {
+            return new gvFeatureWorkspace(name);
+        }
+
+        internal gvWorkspaceName WorkspaceName
+        {
+            get { return _name; }
+        }
+
+        #region IFeatureWorkspace Member
+
+        /// <summary>
+        /// The same name gives the same class object, because its edit cache lives there.
+        /// </summary>
+        public IFeatureClass OpenFeatureClass(string Name)
+        {
+            gvFeatureClass fc;
+            if (_classes.TryGetValue(Name, out fc)) return fc;
+
+            foreach (gView.Framework.Data.IDatasetElement element in _name.config.Dataset.Elements)
+            {
+                if (element.Class is gView.Framework.Data.IFeatureClass && element.Class.Name == Name)
+                    return _classes[Name] = new gvFeatureClass(_dataset, (gView.Framework.Data.IFeatureClass)element.Class);
+            }
+            return null;
+        }
+
+        #endregion
+
+        #region IWorkspaceEdit Member
+
+        public void StartEditing(bool withUndoRedo)
+        {
+            _isBeingEdited = true;
+        }
+
+        public bool IsBeingEdited()
+        {
+            return _isBeingEdited;
+        }
+
+        /// <summary>
+        /// With saveEdits every cached feature of each opened class goes to the data set: deleted
+        /// ones by OID, new ones (OID 0 or less) inserted, the others updated. The caches are
+        /// cleared either way.
+        /// </summary>
+        public void StopEditing(bool saveEdits)
+        {
+            foreach (gvFeatureClass fc in _classes.Values)
+            {
+                if (saveEdits)
+                {
+                    IFeatureUpdater updater = (IFeatureUpdater)fc.gViewFeatureClass.Dataset.Database;
+                    foreach (gvFeature feature in fc.EditFeatureCache.AllFeatures)
+                    {
+                        if (feature.Deleted)
+                        {
+                            updater.Delete(fc.gViewFeatureClass, feature.OID);
+                            continue;
+                        }
+                        gView.Framework.Data.IFeature feat = feature.Get_gViewFeature();
+                        if (feat.OID <= 0)
+                            updater.Insert(fc.gViewFeatureClass, feat);
+                        else
+                            updater.Update(fc.gViewFeatureClass, feat);
+                    }
+                }
+                fc.EditFeatureCache.Clear();
+                fc._getFeatureCache.Clear();
+            }
+            _isBeingEdited = false;
+        }
+
+        #endregion
+    }
+
+    #endregion
+
+    #region gvFeatureDataset
+
+    [Guid("8C4F1D6E-2A7B-4E95-B3C8-5F0A9D7E1B24"), ClassInterface(ClassInterfaceType.None)]
+    public class gvFeatureDataset : IFeatureDataset, IDataset, IDatasetName, IName
+    {
+        private gvFeatureWorkspace _workspace;
+        private gView.Framework.Data.IDataset _dataset;
+        private string _browseName;
+
+        public gvFeatureDataset(gvFeatureWorkspace workspace, gView.Framework.Data.IDataset dataset)
+        {
+            _workspace = workspace;
+            _dataset = dataset;
+            _browseName = dataset.DatasetName;
+        }
+
+        #region IDataset Member
+
+        public string BrowseName
+        {
+            get { return _browseName; }
+            set { _browseName = value; }
+        }
+
+        public bool CanCopy()
+        {
+            return false;
+        }
+
+        public bool CanDelete()
+        {
+            return false;
+        }
+
+        public bool CanRename()
+        {
+            return false;
+        }
+
+        public string Category
+        {
+            get { return _workspace.WorkspaceName.Category; }
+        }
+
+        public IDataset Copy(string copyName, IWorkspace copyWorkspace)
+        {
+            return null;
+        }
+
+        public void Delete()
+        {
+        }
+
+        /// <summary>
+        /// The dataset is its own name; its WorkspaceName is the connection's name.
+        /// </summary>
+        public IName FullName
+        {
+            get { return this; }
+        }
+
+        public string Name
+        {
+            get { return _dataset.DatasetName; }
+        }
+
+        public IPropertySet PropertySet
+        {
+            get { return _workspace.WorkspaceName.ConnectionProperties; }
+        }
+
+        public void Rename(string Name)
+        {
+        }
+
+        /// <summary>
+        /// The feature classes of the data set, only those named in Config.Layers when that list
+        /// is given.
+        /// </summary>
+        public IEnumDataset Subsets
+        {
+            get
+            {
+                string[] layers = _workspace.WorkspaceName.config.Layers;
+                List<IDataset> classes = new List<IDataset>();
+                foreach (gView.Framework.Data.IDatasetElement element in _dataset.Elements)
+                {
+                    if (!(element.Class is gView.Framework.Data.IFeatureClass)) continue;
+                    if (layers != null && Array.IndexOf(layers, element.Class.Name) < 0) continue;
+                    classes.Add((IDataset)_workspace.OpenFeatureClass(element.Class.Name));
+                }
+                return new EnumDataset(classes);
+            }
+        }
+
+        public esriDatasetType Type
+        {
+            get { return esriDatasetType.esriDTFeatureDataset; }
+        }
+
+        public IWorkspace Workspace
+        {
+            get { return _workspace; }
+        }
+
+        #endregion
+
+        #region IDatasetName Member
+
+        public IWorkspaceName WorkspaceName
+        {
+            get { return _workspace.WorkspaceName; }
+        }
+
+        #endregion
+
+        #region IName Member
+
+        public string NameString
+        {
+            get { return Name; }
+            set { }
+        }
+
+        public object Open()
+        {
+            return this;
+        }
+
+        #endregion
+
+        private class EnumDataset : IEnumDataset
+        {
+            private List<IDataset> _datasets;
+            private int _pos = 0;
+
+            public EnumDataset(List<IDataset> datasets)
+            {
+                _datasets = datasets;
+            }
+
+            public IDataset Next()
+            {
+                return _pos < _datasets.Count ? _datasets[_pos++] : null;
+            }
+
+            public void Reset()
+            {
+                _pos = 0;
+            }
+        }
+    }
+
+    #endregion
+
+    #region gvFeatureClassName
+
+    public class gvFeatureClassName : IName, IDatasetName
+    {
+        private gvFeatureClass _fClass;
+        private IWorkspaceName _workspaceName;
+
+        public gvFeatureClassName(gvFeatureClass fClass, IWorkspaceName workspaceName)
+        {
+            _fClass = fClass;
+            _workspaceName = workspaceName;
+        }
+
+        public string Name
+        {
+            get { return _fClass.Name; }
+        }
+
+        public IWorkspaceName WorkspaceName
+        {
+            get { return _workspaceName; }
+        }
+
+        public string NameString
+        {
+            get { return _fClass.Name; }
+            set { }
+        }
+
+        /// <summary>
+        /// Opens the workspace from its name and gives the feature class of this name there.
+        /// </summary>
+        public object Open()
+        {
+            IFeatureWorkspace workspace = (IFeatureWorkspace)((IName)_workspaceName).Open();
+            return workspace.OpenFeatureClass(_fClass.Name);
+        }
+    }
+
+    #endregion
+
+    #region gvEnumIds
+
+    internal class gvEnumIds : IEnumIDs
+    {
+        private gvSelectionSet _selectionSet;
+        private int _pos = 0;
+
+        public gvEnumIds(gvSelectionSet selectionSet)
+        {
+            _selectionSet = selectionSet;
+        }
+
+        public int Next()
+        {
+            return _pos < _selectionSet.oids.Count ? _selectionSet.oids[_pos++] : -1;
+        }
+
+        public void Reset()
+        {
+            _pos = 0;
+        }
+    }
+
     #endregion
 
     internal partial class EditedFeatureCache

@@ -135,7 +135,7 @@ namespace gView.ArcGis.Geodatabase.UI
                     {
                         gView.Framework.Data.IDataset dataset = map[0];
 
-                        System.Type factoryType = System.Type.GetTypeFromCLSID(new Guid("C95DB8B6-B072-4F8C-9CE1-5DD309A26CEC"));
+                        System.Type factoryType = typeof(gvWorkspaceFactory);
                         IWorkspaceFactory factory = Activator.CreateInstance(factoryType) as IWorkspaceFactory;
 
                         PropertySet Properties = new PropertySetClass();
