@@ -7,7 +7,7 @@ namespace gView.ArcGis.Geodatabase
     /// Edit-session view of a layer. Features from the edit cache come first, then source features
     /// whose OID is not cached, so each edited feature appears once, in its cached state.
     /// </summary>
-    public class gvEditsessionFeatureCursor : IFeatureCursor
+    public class gvEditsessionFeatureCursor : IFeatureCursor, IDisposable
     {
         #region IFeatureCursor Members
 

@@ -8,7 +8,7 @@ namespace gView.ArcGis.Geodatabase
     /// Read-only adapter presenting a gView feature cursor as an ArcObjects cursor. Insert, update,
     /// delete and flush do nothing.
     /// </summary>
-    public class gvFeatureCursor : IFeatureCursor
+    public class gvFeatureCursor : IFeatureCursor, IDisposable
     {
         #region IFeatureCursor Members
 

@@ -767,4 +767,33 @@ namespace gView.ArcGis.Geodatabase
             #endregion
         }
     }
+
+    internal partial class EditedFeatureCache
+    {
+        private partial class Cursor
+        {
+            #region ICursor Member
+
+            public IRow NextRow()
+            {
+                return NextFeature();
+            }
+
+            public object InsertRow(IRowBuffer buffer)
+            {
+                return null;
+            }
+
+            public object InsertFeature(IFeatureBuffer buffer)
+            {
+                return null;
+            }
+
+            public void Flush()
+            {
+            }
+
+            #endregion
+        }
+    }
 }
