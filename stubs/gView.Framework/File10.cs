@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Text.RegularExpressions;
 using gView.Framework.Carto;
 using gView.Framework.Data;
@@ -77,8 +76,6 @@ namespace gView.DataSources.File10
         private string _firstType;
         private IEnvelope _envelope;
         private ISpatialReference _sr;
-        private DateTime _stamp;
-        private long _length;
 
         public GeoJsonFeatureClass(IDataset dataset, string path) { _dataset = dataset; _path = path; Load(); }
 
@@ -86,43 +83,27 @@ namespace gView.DataSources.File10
         public IDataset Dataset => _dataset;
         public string IDFieldName => "FID";
         public string ShapeFieldName => "SHAPE";
-        public IEnumerable<IField> Fields => Fresh()._fields;
-        public geometryType GeometryType => Fresh()._geometryType;
-        public IEnvelope Envelope => Fresh()._envelope;
-        public ISpatialReference SpatialReference => Fresh()._sr;
-        public int CountFeatures => Fresh()._rows.Count;
+        public IEnumerable<IField> Fields => _fields;
+        public geometryType GeometryType => _geometryType;
+        public IEnvelope Envelope => _envelope;
+        public ISpatialReference SpatialReference => _sr;
+        public int CountFeatures => _rows.Count;
 
         #region reading
 
-        /// <summary>Reads the file again when something else has rewritten it.</summary>
-        private GeoJsonFeatureClass Fresh()
-        {
-            FileInfo fi = new FileInfo(_path);
-            if (fi.Exists && (fi.LastWriteTimeUtc != _stamp || fi.Length != _length)) Load();
-            return this;
-        }
-
         private void Load()
         {
-            FileInfo fi = new FileInfo(_path);
-            _stamp = fi.LastWriteTimeUtc;
-            _length = fi.Length;
             using (JsonTextReader reader = new JsonTextReader(new StreamReader(_path)) { DateParseHandling = DateParseHandling.None })
                 _doc = JObject.Load(reader);
 
-            // FID: the feature's id (a positive integer), else its 1-based position, else (when that
-            // is taken) the next number past the largest.
+            // FID: the feature's integer id, else its 1-based position.
             GeoJsonReader geoReader = new GeoJsonReader();
             List<JObject> features = (_doc["features"] as JArray ?? new JArray()).OfType<JObject>().ToList();
-            int?[] ids = features.Select(f => IdOf(f["id"])).ToArray();
-            HashSet<int> taken = new HashSet<int>();
             List<Row> rows = new List<Row>();
             for (int pos = 0; pos < features.Count; pos++)
             {
-                int id = ids[pos] != null && taken.Add(ids[pos].Value) ? ids[pos].Value : 0;
-                if (id == 0 && !ids.Contains(pos + 1) && taken.Add(pos + 1)) id = pos + 1;
-                if (id == 0) taken.Add(id = Math.Max(taken.DefaultIfEmpty(0).Max(), ids.Max() ?? 0) + 1);
-                Row row = new Row { Id = id };
+                JToken id = features[pos]["id"];
+                Row row = new Row { Id = id != null && id.Type == JTokenType.Integer ? id.Value<int>() : pos + 1 };
 
                 JToken g = features[pos]["geometry"];
                 if (g != null && g.Type == JTokenType.Object)
@@ -196,14 +177,6 @@ namespace gView.DataSources.File10
         private bool IsKey(string name) =>
             String.Equals(name, IDFieldName, StringComparison.OrdinalIgnoreCase) || String.Equals(name, ShapeFieldName, StringComparison.OrdinalIgnoreCase);
 
-        private static int? IdOf(JToken t)
-        {
-            long id;
-            if (t == null || (t.Type != JTokenType.Integer && t.Type != JTokenType.String) ||
-                !long.TryParse(t.ToString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out id) || id <= 0 || id > int.MaxValue) return null;
-            return (int)id;
-        }
-
         private static object Get(Row row, string name) => row.Props.TryGetValue(name, out object v) ? v : null;
 
         private static object ValueOf(JToken t)
@@ -264,7 +237,6 @@ namespace gView.DataSources.File10
         /// </summary>
         public IFeatureCursor GetFeatures(IQueryFilter filter)
         {
-            Fresh();
             IEnumerable<Row> rows = _rows;
             if (filter == null) return new Cursor(this, rows.ToList());
 
@@ -349,7 +321,6 @@ namespace gView.DataSources.File10
         /// </summary>
         internal bool Edit(IFeature feature, int mode)
         {
-            Fresh();
             List<Row> rows = new List<Row>(_rows);
             int index = rows.FindIndex(r => r.Id == feature.OID);
             if (mode != 0 && index < 0) return false;
@@ -386,12 +357,8 @@ namespace gView.DataSources.File10
             foreach (Row row in rows)
             {
                 JObject props = new JObject();
-                foreach (string name in _fields.Skip(2).Select(f => f.name).Where(row.Props.ContainsKey).Concat(row.Props.Keys.Where(k => !_fields.Any(f => f.name == k))))
-                {
-                    object v = row.Props[name];
-                    props[name] = v == null ? JValue.CreateNull() :
-                        v is string || v is bool || v is DateTime || v is Guid || v.GetType().IsPrimitive || v is decimal ? new JValue(v) : new JValue(v.ToString());
-                }
+                foreach (KeyValuePair<string, object> kv in row.Props)
+                    props[kv.Key] = kv.Value == null ? JValue.CreateNull() : JToken.FromObject(kv.Value);
                 features.Add(new JObject
                 {
                     { "type", "Feature" },
@@ -400,18 +367,10 @@ namespace gView.DataSources.File10
                     { "geometry", row.Geom == null ? JValue.CreateNull() : JToken.Parse(writer.Write(row.Geom)) }
                 });
             }
-            _doc["type"] = "FeatureCollection";
+            // The other members, such as crs, stay as they were.
             _doc.Remove("bbox");
             _doc["features"] = features;
-            // One feature a line, the other members as they were.
-            StringBuilder sb = new StringBuilder("{");
-            foreach (JProperty p in _doc.Properties())
-            {
-                sb.Append(sb.Length > 1 ? ",\n  " : "\n  ").Append(JsonConvert.ToString(p.Name)).Append(": ");
-                if (p.Name != "features") sb.Append(p.Value.ToString(Formatting.None));
-                else sb.Append("[\n    ").Append(String.Join(",\n    ", features.Select(f => f.ToString(Formatting.None)))).Append("\n  ]");
-            }
-            File.WriteAllText(_path, sb.Append("\n}\n").ToString());
+            File.WriteAllText(_path, _doc.ToString(Formatting.Indented));
             Load();
         }
 
