@@ -122,7 +122,7 @@ namespace gView.ArcGis.Geodatabase.Tests
             created.Shape = Fixture.Point(7, 7);
             created.set_Value(name, "new");
             IFeature deleted = points.GetFeature(3);
-            ((IFeatureEdit)deleted).DeleteSet(Fixture.Set(deleted));
+            ((IFeatureEdit)moved).DeleteSet(Fixture.Set(deleted));
 
             Assert.Equal(3, Fixture.All(points.Search(new QueryFilterClass(), false)).Count);
             Assert.Equal(new[] { 2 }, Fixture.OIDs(points.Search(Fixture.Where("NAME = 'B'"), false)));

@@ -169,9 +169,11 @@ namespace gView.ArcGis.Geodatabase.Tests
             points.CreateFeature().Store();
 
             workspace.StopEditing(false);
+            workspace.StartEditing(false);
 
             Assert.Equal(before, File.ReadAllText(Path.Combine(folder, "points.geojson")));
             Assert.Equal("b", points.GetFeature(2).get_Value(points.FindField("NAME")));
+            Assert.Equal(3, Fixture.All(points.Search(new QueryFilterClass(), false)).Count);
         }
 
         [Fact]
