@@ -37,15 +37,7 @@ namespace gView.Framework.system
 
         private static bool Matches(Type t, Guid id)
         {
-            try
-            {
-                GuidAttribute g = (GuidAttribute)Attribute.GetCustomAttribute(t, typeof(GuidAttribute), false);
-                return g != null && new Guid(g.Value) == id && t.GetConstructor(Type.EmptyTypes) != null;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            return t.IsDefined(typeof(GuidAttribute), false) && t.GUID == id && t.GetConstructor(Type.EmptyTypes) != null;
         }
 
         /// <summary>The GUID of the object's type, Guid.Empty for null.</summary>
