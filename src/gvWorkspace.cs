@@ -57,6 +57,7 @@ namespace gView.ArcGis.Geodatabase
         {
             resultSet = (ISelectionSet)this;
             IEnumIDs enumIds = otherSet.IDs;
+            List<int> inBoth = new List<int>();
 
             // The loop is bounded by otherSet.Count and takes exactly one Next() per step, so the
             // enumerator is never asked past its end. This set is modified in place and returned
@@ -64,11 +65,11 @@ namespace gView.ArcGis.Geodatabase
             for (int i = 0; i < otherSet.Count; i++)
             {
 				int id=enumIds.Next();
-				// Only IDs present in otherSet are visited. For an intersection, IDs held only by
-				// this set are never reached, and the Remove on an absent ID does nothing.
-				// Example: {1,2} with {2,3} stays {1,2}.
+				// Only IDs present in otherSet are visited; an intersection drops the IDs held
+				// only by this set after the loop.
 				if (oids.Contains(id))
 				{
+					inBoth.Add(id);
 					if (setOp == esriSetOperation.esriSetDifference)
 					{
 						oids.Remove(id);
@@ -84,16 +85,14 @@ namespace gView.ArcGis.Geodatabase
 					{
 						oids.Add(id);
 					}
-					if (setOp == esriSetOperation.esriSetIntersection)
-					{
-						oids.Remove(id);
-					}
 					if (setOp == esriSetOperation.esriSetSymDifference)
 					{
 						oids.Add(id);
 					}
 				}
             }
+            if (setOp == esriSetOperation.esriSetIntersection)
+                oids.RemoveAll(oid => !inBoth.Contains(oid));
         }
 
         public int Count
@@ -687,8 +686,8 @@ namespace gView.ArcGis.Geodatabase
 
                 // A row-ID filter contributes its own clause in place of WhereClause. Double
                 // quotes are stripped because DataTable.Select does not take quoted identifiers. A
-                // null clause throws here.
-                string where = (filter is gView.Framework.Data.IRowIDFilter ? ((gView.Framework.Data.IRowIDFilter)filter).RowIDWhereClause : filter.WhereClause);
+                // null filter selects every cached feature.
+                string where = (filter is gView.Framework.Data.IRowIDFilter ? ((gView.Framework.Data.IRowIDFilter)filter).RowIDWhereClause : (filter == null ? "" : filter.WhereClause));
                 System.Data.DataRow[] rows = _cache._tab.Select(where.Replace("\"", ""));
                 if (rows != null)
                 {

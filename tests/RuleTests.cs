@@ -60,7 +60,7 @@ namespace gView.ArcGis.Geodatabase.Tests
         }
 
         [Fact]
-        public void SelectionSet_AddListReplacesRemoveListTakesOneInstanceCombineAsWritten()
+        public void SelectionSet_AddListReplacesRemoveListTakesOneInstanceCombineAppliesTheSetOperation()
         {
             IFeatureClass points = Fixture.Class("points");
             gvSelectionSet set = new gvSelectionSet((gvFeatureClass)points);
@@ -71,7 +71,7 @@ namespace gView.ArcGis.Geodatabase.Tests
             set.RemoveList(1, ref ids[1]);
             Assert.Equal(new[] { 1, 2 }, set.oids);
 
-            Assert.Equal(new[] { 1, 2 }, Combine(new[] { 1, 2 }, new[] { 2, 3 }, esriSetOperation.esriSetIntersection, points));
+            Assert.Equal(new[] { 2 }, Combine(new[] { 1, 2 }, new[] { 2, 3 }, esriSetOperation.esriSetIntersection, points));
             Assert.Equal(new[] { 1, 2, 3 }, Combine(new[] { 1, 2 }, new[] { 2, 3 }, esriSetOperation.esriSetUnion, points));
             Assert.Equal(new[] { 1 }, Combine(new[] { 1, 2 }, new[] { 2, 3 }, esriSetOperation.esriSetDifference, points));
             Assert.Equal(new[] { 1, 3 }, Combine(new[] { 1, 2 }, new[] { 2, 3 }, esriSetOperation.esriSetSymDifference, points));
@@ -124,6 +124,21 @@ namespace gView.ArcGis.Geodatabase.Tests
             Assert.Equal(new[] { 2 }, Fixture.OIDs(points.Search(Fixture.Box(0, 0, 10, 10, esriSpatialRelEnum.esriSpatialRelIntersects), false)));
             Assert.Equal(new[] { 1 }, Fixture.OIDs(points.Search(Fixture.Box(40, 40, 60, 60, esriSpatialRelEnum.esriSpatialRelContains), false)));
             Assert.Empty(Fixture.OIDs(points.Search(Fixture.Box(40, 40, 60, 60, esriSpatialRelEnum.esriSpatialRelWithin), false)));
+        }
+
+        [Fact]
+        public void EditCursor_NullFilterGivesTheCachedFeaturesWithTheRest()
+        {
+            gvFeatureWorkspace workspace = Fixture.Open(Fixture.Folder("points"));
+            IFeatureClass points = workspace.OpenFeatureClass("points");
+            workspace.StartEditing(false);
+            IFeature edited = points.GetFeature(2);
+            edited.set_Value(points.FindField("NAME"), "B");
+            edited.Store();
+
+            List<IFeature> all = Fixture.All(points.Search(null, false));
+            Assert.Equal(new[] { 2, 1, 3 }, all.Select(f => f.OID));
+            Assert.Equal("B", all[0].get_Value(points.FindField("NAME")));
         }
 
         [Fact]
