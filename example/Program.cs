@@ -1,6 +1,5 @@
 // The host's part, played by a console program: see README.
 using System;
-using System.Runtime.InteropServices;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Display;
 using ESRI.ArcGIS.esriSystem;
@@ -30,25 +29,18 @@ namespace Example
                 Console.WriteLine(layer.Name + ": " + fc.ShapeType + ", " + fc.FeatureCount(null) + " features");
 
                 IFeatureCursor cursor = fc.Search(null, false);
-                try
+                IFeature feature;
+                while ((feature = cursor.NextFeature()) != null)
                 {
-                    IFeature feature;
-                    while ((feature = cursor.NextFeature()) != null)
+                    string line = "  " + feature.OID + ":";
+                    for (int f = 0; f < feature.Fields.FieldCount; f++)
                     {
-                        string line = "  " + feature.OID + ":";
-                        for (int f = 0; f < feature.Fields.FieldCount; f++)
-                        {
-                            IField field = feature.Fields.get_Field(f);
-                            if (field.Type != esriFieldType.esriFieldTypeGeometry)
-                                line += " " + field.Name + "=" + feature.get_Value(f);
-                        }
-                        IPointCollection points = feature.Shape as IPointCollection;
-                        Console.WriteLine(line + " | " + feature.Shape.GeometryType + ", " + (points != null ? points.PointCount : 1) + " points");
+                        IField field = feature.Fields.get_Field(f);
+                        if (field.Type != esriFieldType.esriFieldTypeGeometry)
+                            line += " " + field.Name + "=" + feature.get_Value(f);
                     }
-                }
-                catch (COMException)
-                {
-                    // the end of the cursor
+                    IPointCollection points = feature.Shape as IPointCollection;
+                    Console.WriteLine(line + " | " + feature.Shape.GeometryType + ", " + (points != null ? points.PointCount : 1) + " points");
                 }
 
                 SimpleDisplayClass display = new SimpleDisplayClass();

@@ -96,7 +96,7 @@ namespace gView.ArcGis.Geodatabase
                     _editFeatureCursor = null;
                 }
             }
-            if (_cursor != null)
+            while (_cursor != null)
             {                
                 gView.Framework.Data.IFeature feature = _cursor.NextFeature;
                 if (feature == null)
@@ -110,22 +110,20 @@ namespace gView.ArcGis.Geodatabase
                 }
                 else
                 {
-                    // Each skip recurses, so a run of consecutive cached OIDs deepens the stack by
-                    // one call per feature.
+                    // A source feature with a cached OID is skipped and the loop reads the next.
                     gvFeature editFeature = _editCache.ByOid(feature.OID);
                     if (editFeature != null)
                     {
                         // bereits im gvEditsessionFeaturecursor enthalten
                         // -> Dieses Feature wird übersprungen
-                        return this.NextFeature();
+                        continue;
                     }
                     return new gvFeature(_fClass,_fields, feature, _rgc);
                 }
             }
 
-			// Never returns null. Once both cursors are exhausted, every call throws with error
-			// code 1.
-			throw new System.Runtime.InteropServices.COMException("Cursor is disposed or does not exist", 1);
+			// Once both cursors are exhausted, every call returns null.
+			return null;
         }
 
         public void UpdateFeature(IFeature Object)

@@ -389,6 +389,8 @@ namespace gView.ArcGis.Geodatabase
                 }
                 this.Shape = Proxy.From_gView(line1, new RecyclingGeometryCache(false));
                 fNew.Shape = Proxy.From_gView(line2, new RecyclingGeometryCache(false));
+                // Both shapes take the class spatial reference, as in the constructor.
+                this.Shape.SpatialReference = fNew.Shape.SpatialReference = _fClass.SpatialReference;
 
                 this.Store();
                 fNew.Store();

@@ -72,7 +72,7 @@ namespace gView.ArcGis.Geodatabase
             feat.Shape = new gView.Framework.Geometry.Point();
             feat.OID = -1;
 
-            gvFeature f = new gvFeature(this, _fields, feat);
+            gvFeature f = new gvFeature(this, Fields, feat);
 
             f.Shape.SetEmpty();
 
@@ -81,11 +81,10 @@ namespace gView.ArcGis.Geodatabase
             f.Shape.SpatialReference = SpatialReference;
 
             // Every field is set to its default first, and the ID field is then overwritten with
-            // -1. This relies on Fields having been read already, because _fields is only filled
-            // by that getter.
-            for (int i = 0; i < _fields.FieldCount; i++)
+            // -1.
+            for (int i = 0; i < Fields.FieldCount; i++)
             {
-                IField field = _fields.get_Field(i);
+                IField field = Fields.get_Field(i);
                 f.SetAttribute(field.Name, field.DefaultValue);
             }
             f.SetAttribute(_fc.IDFieldName, f.OID);
@@ -373,10 +372,8 @@ namespace gView.ArcGis.Geodatabase
         {
             lock (lockThis)
             {
-                // Only one search cursor is kept per class, so each new Search disposes the
-                // previous one. A caller still reading an earlier cursor from this class loses it.
-                if (_featureCursor is IDisposable)
-                    ((IDisposable)_featureCursor).Dispose();
+                // The last search cursor is kept per class; an earlier cursor stays open for the
+                // caller still reading it.
 
                 // The filter is converted separately in each branch; a null filter is passed
                 // through to the cursor.
@@ -403,8 +400,8 @@ namespace gView.ArcGis.Geodatabase
                     _selSet = new gvSelectionSet(this);
                     try
                     {
-                        // This Search call replaces the class's shared search cursor, so selecting
-                        // disposes any cursor an earlier Search returned.
+                        // This Search call replaces the class's kept search cursor; a cursor an
+                        // earlier Search returned stays open.
                         IFeatureCursor fCursor = this.Search(QueryFilter, true);
                         do
                         {
@@ -653,16 +650,24 @@ namespace gView.ArcGis.Geodatabase
             {
                 if (_spaRef != null) return _spaRef;
 
-                // Only names of the form "EPSG:<code>" are resolved, and the code is always built
-                // as a projected system. Any other reference becomes an unknown coordinate system.
-                // The result is cached after the first lookup.
+                // Only names of the form "EPSG:<code>" are resolved, as a projected system or, where
+                // the code is not a projected one, as a geographic system. Any other reference
+                // becomes an unknown coordinate system. The result is cached after the first lookup.
                 if (_fc.SpatialReference != null &&
                     _fc.SpatialReference.Name.ToLower().StartsWith("epsg:"))
                 {
                     ISpatialReferenceFactory2 factory = new SpatialReferenceEnvironmentClass();
                     // A code that is not numeric makes Convert.ToInt32 throw, and in that case
                     // nothing is cached.
-                    return _spaRef = factory.CreateProjectedCoordinateSystem(System.Convert.ToInt32(_fc.SpatialReference.Name.Split(':')[1]));
+                    int code = System.Convert.ToInt32(_fc.SpatialReference.Name.Split(':')[1]);
+                    try
+                    {
+                        return _spaRef = factory.CreateProjectedCoordinateSystem(code);
+                    }
+                    catch (ArgumentException)
+                    {
+                        return _spaRef = factory.CreateGeographicCoordinateSystem(code);
+                    }
                 }
                 else
                 {

@@ -87,7 +87,7 @@ namespace gView.ArcGis.Geodatabase
                 if (feature == null)
                 {
                     // At the end of data the source cursor is disposed once. Nulling it sends
-                    // every later call straight to the exception.
+                    // every later call straight to the null return.
                     try
                     {
                         _cursor.Dispose();
@@ -102,8 +102,8 @@ namespace gView.ArcGis.Geodatabase
                 }
             }
 
-            // Never returns null. Both exhaustion and disposal end here with error code 1.
-            throw new System.Runtime.InteropServices.COMException("Cursor is disposed or does not exist", 1);
+            // Both exhaustion and disposal end here.
+            return null;
         }
 
         public void UpdateFeature(IFeature Object)

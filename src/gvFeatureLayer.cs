@@ -37,16 +37,9 @@ namespace gView.ArcGis.Geodatabase
         public void Draw(esriDrawPhase drawPhase, IDisplay Display, ITrackCancel trackCancel)
         {
             IFeatureCursor cursor = _fClass.Search(new QueryFilterClass(), false);
-            try
-            {
-                IFeature feature;
-                while ((feature = cursor.NextFeature()) != null)
-                    ((IFeatureDraw)feature).Draw(drawPhase, Display, null, false, null, esriDrawStyle.esriDSNormal);
-            }
-            catch (COMException)
-            {
-                // The cursor reports its end with an exception.
-            }
+            IFeature feature;
+            while ((feature = cursor.NextFeature()) != null)
+                ((IFeatureDraw)feature).Draw(drawPhase, Display, null, false, null, esriDrawStyle.esriDSNormal);
         }
     }
 }

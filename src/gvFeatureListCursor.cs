@@ -8,8 +8,7 @@ using ESRI.ArcGIS.Geometry;
 namespace gView.ArcGis.Geodatabase
 {
     /// <summary>
-    /// Walks a fixed list of features in order. The end is reported by throwing a COMException with
-    /// error code 1, never by returning null.
+    /// Walks a fixed list of features in order. The end is reported by returning null.
     /// </summary>
     public class gvFeatureListCursor:IFeatureCursor, ICursor
     {
@@ -56,10 +55,10 @@ namespace gView.ArcGis.Geodatabase
         public IFeature NextFeature()
         {
             // A null list behaves like an empty one. pos advances only when a feature is returned,
-            // so every call after the end keeps throwing.
+            // so every call after the end keeps returning null.
             if (_features != null && pos < _features.Count)
                 return _features[pos++];
-            throw new COMException("", 1);
+            return null;
         }
 
         public void UpdateFeature(IFeature Object)

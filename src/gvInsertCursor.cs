@@ -55,9 +55,9 @@ namespace gView.ArcGis.Geodatabase
         public IFeature NextFeature()
         {
             // Reading starts at the first cached feature, whatever has been inserted since. The
-            // end is reported with COMException code 1.
+            // end is reported with null.
             if (_pos >= _cache.AllFeatures.Count)
-                throw new COMException("", 1);
+                return null;
 
             return _cache.AllFeatures[_pos++];
         }

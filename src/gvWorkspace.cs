@@ -44,10 +44,8 @@ namespace gView.ArcGis.Geodatabase
 
         public void AddList(int Count, ref int OIDList)
         {
-            // AddList replaces the current contents instead of appending to them. A later Add
-            // keeps duplicates, so Count can exceed the number of distinct IDs.
-            oids.Clear();
-
+            // AddList appends to the current contents. Duplicates are kept, so Count can exceed
+            // the number of distinct IDs.
             int[] ids = ConvertUnmanagedArray(ref OIDList, Count);
             for (int i = 0; i < Count; i++)
                 oids.Add(ids[i]);
@@ -169,7 +167,7 @@ namespace gView.ArcGis.Geodatabase
 
                 pQueryFilter.WhereClause = where;
             }
-            else if (!(pQueryFilter is ISpatialFilter) || ((ISpatialFilter)pQueryFilter).Geometry == null)
+            else
             {
                 pQueryFilter.WhereClause = _fClass.DbColName(_fClass.OIDFieldName) + "=-1";
             }
@@ -195,8 +193,8 @@ namespace gView.ArcGis.Geodatabase
         [System.Diagnostics.DebuggerStepThrough]
         public IRelationshipClass Next()
         {
-            // Throwing on the first call marks the enumeration as empty to COM callers.
-            throw new COMException("", 1);
+            // Null on the first call marks the enumeration as empty.
+            return null;
         }
 
         public void Reset()
@@ -559,10 +557,8 @@ namespace gView.ArcGis.Geodatabase
                     case esriFieldType.esriFieldTypeGeometry:
                         col.DataType = typeof(object);
                         break;
-                    // GlobalID is given a long column although the same class holds a Guid, so
-                    // assigning such a value may throw.
                     case esriFieldType.esriFieldTypeGlobalID:
-                        col.DataType = typeof(long);
+                        col.DataType = typeof(Guid);
                         break;
                     case esriFieldType.esriFieldTypeGUID:
                         col.DataType = typeof(Guid);
@@ -707,60 +703,63 @@ namespace gView.ArcGis.Geodatabase
             #region IFeatureCursor Member
 
             /// <summary>
-            /// Skipped features recurse, so a long run of deleted or non-matching features deepens
-            /// the stack by one frame each.
+            /// Deleted or non-matching features are skipped and the loop reads the next.
             /// </summary>
             public IFeature NextFeature()
             {
-                if (_pos >= _ids.Count) return null;
-
-                gvFeature impF = _cache.ByOid(_ids[_pos++]);
-                if (impF == null || impF.Deleted) return NextFeature();
-
-                if (_filterGeometry != null)
+                while (_pos < _ids.Count)
                 {
-                    if (impF.Shape == null) return NextFeature();
+                    gvFeature impF = _cache.ByOid(_ids[_pos++]);
+                    if (impF == null || impF.Deleted) continue;
 
-                    // The filter geometry is reprojected in place to each feature's spatial
-                    // reference, so later comparisons use the last projection applied.
-                    Helper.ProjectGeometry(ref _filterGeometry, impF.Shape.SpatialReference, true);
-
-                    IRelationalOperator relOp = (IRelationalOperator)_filterGeometry;
-
-                    // Any other relation applies no spatial test, so the feature passes.
-                    switch (_spatialRel)
+                    if (_filterGeometry != null)
                     {
-                        case gView.Framework.Data.spatialRelation.SpatialRelationIntersects:
-                            // Intersects is built as contains, overlaps, crosses or within.
-                            // Touching alone does not pass.
-                            if (!relOp.Contains(impF.Shape) &&
-                                !relOp.Overlaps(impF.Shape) &&
-                                !relOp.Crosses(impF.Shape) &&
-                                !relOp.Within(impF.Shape))
-                                return NextFeature();
-                            break;
-                        // Both envelope relations test the feature's envelope against the filter
-                        // geometry itself, not against the filter's envelope.
-                        case gView.Framework.Data.spatialRelation.SpatialRelationMapEnvelopeIntersects:
-                        case gView.Framework.Data.spatialRelation.SpatialRelationEnvelopeIntersects:
-                            if (!relOp.Contains(impF.Shape.Envelope) &&
-                                !relOp.Overlaps(impF.Shape.Envelope) &&
-                                !relOp.Crosses(impF.Shape.Envelope) &&
-                                !relOp.Within(impF.Shape.Envelope))
-                                return NextFeature();
-                            break;
-                        case gView.Framework.Data.spatialRelation.SpatialRelationContains:
-                            if (!relOp.Contains(impF.Shape))
-                                return NextFeature();
-                            break;
-                        case gView.Framework.Data.spatialRelation.SpatialRelationWithin:
-                            if (!relOp.Within(impF.Shape))
-                                return NextFeature();
-                            break;
-                    }
-                }
+                        if (impF.Shape == null) continue;
 
-                return impF;
+                        // The filter geometry is reprojected in place to each feature's spatial
+                        // reference, so later comparisons use the last projection applied.
+                        Helper.ProjectGeometry(ref _filterGeometry, impF.Shape.SpatialReference, true);
+
+                        IRelationalOperator relOp = (IRelationalOperator)_filterGeometry;
+
+                        // Any other relation applies no spatial test, so the feature passes.
+                        switch (_spatialRel)
+                        {
+                            case gView.Framework.Data.spatialRelation.SpatialRelationIntersects:
+                                // Intersects is built as contains, overlaps, crosses, within or
+                                // touches.
+                                if (!relOp.Contains(impF.Shape) &&
+                                    !relOp.Overlaps(impF.Shape) &&
+                                    !relOp.Crosses(impF.Shape) &&
+                                    !relOp.Within(impF.Shape) &&
+                                    !relOp.Touches(impF.Shape))
+                                    continue;
+                                break;
+                            // Both envelope relations test the feature's envelope against the filter
+                            // geometry itself, not against the filter's envelope.
+                            case gView.Framework.Data.spatialRelation.SpatialRelationMapEnvelopeIntersects:
+                            case gView.Framework.Data.spatialRelation.SpatialRelationEnvelopeIntersects:
+                                if (!relOp.Contains(impF.Shape.Envelope) &&
+                                    !relOp.Overlaps(impF.Shape.Envelope) &&
+                                    !relOp.Crosses(impF.Shape.Envelope) &&
+                                    !relOp.Within(impF.Shape.Envelope) &&
+                                    !relOp.Touches(impF.Shape.Envelope))
+                                    continue;
+                                break;
+                            case gView.Framework.Data.spatialRelation.SpatialRelationContains:
+                                if (!relOp.Contains(impF.Shape))
+                                    continue;
+                                break;
+                            case gView.Framework.Data.spatialRelation.SpatialRelationWithin:
+                                if (!relOp.Within(impF.Shape))
+                                    continue;
+                                break;
+                        }
+                    }
+
+                    return impF;
+                }
+                return null;
             }
 
             #endregion

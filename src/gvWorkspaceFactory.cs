@@ -61,17 +61,17 @@ namespace gView.ArcGis.Geodatabase
         }
 
         /// <summary>
-        /// Uses the Config left by the last Open or OpenFromFile; before either call it passes
-        /// null, and the name constructor then throws.
+        /// Uses the given connection properties; without them, the Config left by the last Open
+        /// or OpenFromFile.
         /// </summary>
         public IWorkspaceName Create(string parentDirectory, string Name, IPropertySet ConnectionProperties, int hWnd)
         {
-            return new gvWorkspaceName(this, m_config);
+            return new gvWorkspaceName(this, ConnectionProperties != null ? new Config(ConnectionProperties) : m_config);
         }
 
         public UID GetClassID()
         {
-            return Helper.GetTypeUid(typeof(WorkspaceFactory));
+            return Helper.GetTypeUid(typeof(gvWorkspaceFactory));
         }
 
         public IWorkspaceName GetWorkspaceName(string parentDirectory, IFileNames FileNames)

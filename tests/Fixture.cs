@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.InteropServices;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
@@ -27,7 +26,7 @@ namespace gView.ArcGis.Geodatabase.Tests
             { "parcels", "'features':[" + Feature(1, "'KIND':'p'", "MultiPolygon", "[[[[0,0],[1,0],[1,1],[0,0]]],[[[2,2],[3,2],[3,3],[2,2]]]]") + "]" },
         };
 
-        private static string Feature(int id, string properties, string type, string coordinates)
+        public static string Feature(int id, string properties, string type, string coordinates)
         {
             return "{'type':'Feature','id':" + id + ",'properties':{" + properties + "},'geometry':{'type':'" + type + "','coordinates':" + coordinates + "}}";
         }
@@ -62,18 +61,14 @@ namespace gView.ArcGis.Geodatabase.Tests
         }
 
         /// <summary>
-        /// Reads a cursor to its end, which the plug-in's cursors report with an exception.
+        /// Reads a cursor to its end, which the plug-in's cursors report with null.
         /// </summary>
         public static List<IFeature> All(IFeatureCursor cursor)
         {
             List<IFeature> features = new List<IFeature>();
-            try
-            {
-                IFeature feature;
-                while ((feature = cursor.NextFeature()) != null)
-                    features.Add(feature);
-            }
-            catch (COMException) { }
+            IFeature feature;
+            while ((feature = cursor.NextFeature()) != null)
+                features.Add(feature);
             return features;
         }
 

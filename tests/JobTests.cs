@@ -36,6 +36,9 @@ namespace gView.ArcGis.Geodatabase.Tests
             Assert.Equal(folder, name.ConnectionProperties.GetProperty("connectionstring"));
             Assert.Equal("gView GIS Data Connections", factory.get_WorkspaceDescription(true));
             Assert.Equal(esriWorkspaceType.esriRemoteDatabaseWorkspace, factory.WorkspaceType);
+            string other = Fixture.Folder("lines");
+            Assert.Equal("GeoJSON: " + Path.GetFileName(other), factory.Create(null, null, Fixture.Properties(other), 0).BrowseName);
+            Assert.Equal("{c95db8b6-b072-4f8c-9ce1-5dd309a26cec}", factory.GetClassID().Value);
         }
 
         [Fact]
@@ -101,6 +104,8 @@ namespace gView.ArcGis.Geodatabase.Tests
             ICursor cursor;
             selection.Search(Fixture.Where("NAME = 'b'"), false, out cursor);
             Assert.Equal(new[] { 1, 2, 3 }, Fixture.OIDs((IFeatureCursor)cursor));
+            new gvSelectionSet((gvFeatureClass)points).Search(Fixture.Box(0, 0, 10, 10, esriSpatialRelEnum.esriSpatialRelIntersects), false, out cursor);
+            Assert.Empty(Fixture.OIDs((IFeatureCursor)cursor));
         }
 
         [Fact]

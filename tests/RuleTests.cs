@@ -30,6 +30,12 @@ namespace gView.ArcGis.Geodatabase.Tests
             Assert.Equal(31256, ((IGeoDataset)points).SpatialReference.FactoryCode);
             Assert.Same(((IGeoDataset)points).SpatialReference, points.GetFeature(1).Shape.SpatialReference);
             Assert.IsType<UnknownCoordinateSystemClass>(((IGeoDataset)workspace.OpenFeatureClass("lines")).SpatialReference);
+
+            string folder = Fixture.Folder("points"), file = Path.Combine(folder, "points.geojson");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("31256", "4326"));
+            IFeatureClass geographic = Fixture.Open(folder).OpenFeatureClass("points");
+            Assert.Equal(4326, Assert.IsAssignableFrom<IGeographicCoordinateSystem>(((IGeoDataset)geographic).SpatialReference).FactoryCode);
+            Assert.Same(((IGeoDataset)geographic).SpatialReference, geographic.CreateFeature().Shape.SpatialReference);
         }
 
         [Fact]
@@ -46,30 +52,34 @@ namespace gView.ArcGis.Geodatabase.Tests
         }
 
         [Fact]
-        public void Cursors_EndWithComExceptionAndSearchDisposesThePreviousCursor()
+        public void Cursors_EndWithNullAndAnotherSearchOrSelectLeavesAnOpenCursorReadable()
         {
             IFeatureClass points = Fixture.Class("points");
             IFeatureCursor first = points.Search(Fixture.Where("FLOORS = 1"), false);
             first.NextFeature();
 
-            Assert.Equal(1, Assert.Throws<COMException>(() => first.NextFeature()).ErrorCode);
+            Assert.Null(first.NextFeature());
+            Assert.Null(first.NextFeature());
+            Assert.Null(((gvFeatureClass)points).get_RelationshipClasses(esriRelRole.esriRelRoleAny).Next());
             IFeatureCursor second = points.Search(null, false);
+            Assert.Equal(1, second.NextFeature().OID);
             IFeatureCursor third = points.Search(null, false);
-            Assert.Throws<COMException>(() => second.NextFeature());
+            points.Select(Fixture.Where("FLOORS > 1"), esriSelectionType.esriSelectionTypeIDSet, esriSelectionOption.esriSelectionOptionNormal, null);
+            Assert.Equal(2, second.NextFeature().OID);
             Assert.Equal(1, third.NextFeature().OID);
         }
 
         [Fact]
-        public void SelectionSet_AddListReplacesRemoveListTakesOneInstanceCombineAppliesTheSetOperation()
+        public void SelectionSet_AddListAppendsRemoveListTakesOneInstanceCombineAppliesTheSetOperation()
         {
             IFeatureClass points = Fixture.Class("points");
             gvSelectionSet set = new gvSelectionSet((gvFeatureClass)points);
             set.Add(7);
             int[] ids = { 1, 2, 2 };
             set.AddList(3, ref ids[0]);
-            Assert.Equal(new[] { 1, 2, 2 }, set.oids);
+            Assert.Equal(new[] { 7, 1, 2, 2 }, set.oids);
             set.RemoveList(1, ref ids[1]);
-            Assert.Equal(new[] { 1, 2 }, set.oids);
+            Assert.Equal(new[] { 7, 1, 2 }, set.oids);
 
             Assert.Equal(new[] { 2 }, Combine(new[] { 1, 2 }, new[] { 2, 3 }, esriSetOperation.esriSetIntersection, points));
             Assert.Equal(new[] { 1, 2, 3 }, Combine(new[] { 1, 2 }, new[] { 2, 3 }, esriSetOperation.esriSetUnion, points));
@@ -98,6 +108,8 @@ namespace gView.ArcGis.Geodatabase.Tests
             Assert.Equal(1000001L, cursor.InsertFeature(buffer));
             Assert.Equal(1000002L, cursor.InsertFeature(points.CreateFeatureBuffer()));
             Assert.Same(buffer, cursor.NextFeature());
+            cursor.NextFeature();
+            Assert.Null(cursor.NextFeature());
             Assert.Throws<ArgumentException>(() => cursor.InsertFeature(new OtherBuffer()));
         }
 
@@ -139,6 +151,28 @@ namespace gView.ArcGis.Geodatabase.Tests
             List<IFeature> all = Fixture.All(points.Search(null, false));
             Assert.Equal(new[] { 2, 1, 3 }, all.Select(f => f.OID));
             Assert.Equal("B", all[0].get_Value(points.FindField("NAME")));
+            Assert.Equal(new[] { 2 }, Fixture.OIDs(points.GetFeatures(new[] { 2 }, false)));
+        }
+
+        [Fact]
+        public void EditCursor_SkipsALongRunOfDeletedFeaturesWithoutDeepening()
+        {
+            string folder = Fixture.Folder();
+            File.WriteAllText(Path.Combine(folder, "many.geojson"), ("{'type':'FeatureCollection','features':[" + string.Join(",", Enumerable.Range(1, 3000).Select(i => Fixture.Feature(i, "", "Point", "[" + i + ",0]"))) + "]}").Replace('\'', '"'));
+            gvFeatureWorkspace workspace = Fixture.Open(folder);
+            IFeatureClass many = workspace.OpenFeatureClass("many");
+            workspace.StartEditing(false);
+            ISet all = new SetClass();
+            foreach (IFeature f in Fixture.All(many.Search(null, false)))
+                all.Add(f);
+            ((IFeatureEdit)many.GetFeature(1)).DeleteSet(all);
+
+            // A small stack shows a reader that deepens with each skipped feature.
+            List<IFeature> left = null;
+            System.Threading.Thread reader = new System.Threading.Thread(() => left = Fixture.All(many.Search(null, false)), 256 * 1024);
+            reader.Start();
+            reader.Join();
+            Assert.Empty(left);
         }
 
         [Fact]
@@ -161,6 +195,7 @@ namespace gView.ArcGis.Geodatabase.Tests
             Assert.Equal(new[] { 5.0, 5.0 }, Features(areas).Select(f => f.Shape.Envelope.XMax - f.Shape.Envelope.XMin));
             Assert.Equal("k", Features(areas)[1].get_Value(area.Fields.FindField("KIND")));
             Assert.Throws<ArgumentException>(() => ((IFeatureEdit)area).Split(Fixture.Point(1, 1)));
+            Assert.All(Features(lines), f => Assert.Same(((IGeoDataset)workspace.OpenFeatureClass("lines")).SpatialReference, f.Shape.SpatialReference));
         }
 
         private static List<IFeature> Features(ISet set)

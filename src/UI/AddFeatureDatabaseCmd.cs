@@ -158,6 +158,7 @@ namespace gView.ArcGis.Geodatabase.UI
                                 {
                                     FormSetDefaultGeometryType dlg = new FormSetDefaultGeometryType(fc as gvFeatureClass);
                                     dlg.ShowDialog();
+                                    dlg.Dispose();
                                 }
 
                                 gvFeatureLayer layer = new gvFeatureLayer(fc);

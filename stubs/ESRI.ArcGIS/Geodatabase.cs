@@ -54,7 +54,6 @@ namespace ESRI.ArcGIS.Geodatabase
     public interface RelQueryRow { }
     public interface RowBuffer { }
     public interface FeatureClass { }
-    public interface WorkspaceFactory { }
     public interface IDatasetEditInfo { }
     public interface IDatasetEditEx { }
     public interface IGeoDataset2 { }
@@ -68,7 +67,10 @@ namespace ESRI.ArcGIS.Geodatabase
     public interface IGeodataXform { }
     public interface IFileNames { }
     public interface IRelationshipClass { }
-    public interface IEnumRelationshipClass { }
+    public interface IEnumRelationshipClass
+    {
+        IRelationshipClass Next();
+    }
 
     // Rows and features
     public interface IRowBuffer
@@ -438,5 +440,6 @@ namespace ESRI.ArcGIS.Geodatabase
         IWorkspaceName Create(string parentDirectory, string name, IPropertySet connectionProperties, int hWnd);
         string get_WorkspaceDescription(bool plural);
         esriWorkspaceType WorkspaceType { get; }
+        UID GetClassID();
     }
 }

@@ -18,7 +18,8 @@ namespace ESRI.ArcGIS.Geometry
 
     public interface GeometryEnvironment { }
 
-    // Spatial references: a code and a name, no projection engine.
+    // Spatial references: a code and a name, no projection engine. Codes 4000 to 4999 stand for
+    // the geographic systems, which the projected factory method refuses.
     public interface ISpatialReference
     {
         string Name { get; }
@@ -27,22 +28,33 @@ namespace ESRI.ArcGIS.Geometry
 
     public interface IProjectedCoordinateSystem : ISpatialReference { }
 
+    public interface IGeographicCoordinateSystem : ISpatialReference { }
+
     public interface ISpatialReferenceFactory2
     {
         IProjectedCoordinateSystem CreateProjectedCoordinateSystem(int code);
+        IGeographicCoordinateSystem CreateGeographicCoordinateSystem(int code);
     }
 
     public class SpatialReferenceEnvironmentClass : ISpatialReferenceFactory2
     {
         public IProjectedCoordinateSystem CreateProjectedCoordinateSystem(int code)
         {
+            if (code >= 4000 && code < 5000)
+                throw new ArgumentException("Not a projected coordinate system: " + code);
             return new ProjectedCoordinateSystemClass(code);
+        }
+
+        public IGeographicCoordinateSystem CreateGeographicCoordinateSystem(int code)
+        {
+            return new GeographicCoordinateSystemClass(code);
         }
     }
 
-    public class ProjectedCoordinateSystemClass : IProjectedCoordinateSystem
+    // Both kinds of coordinate system: an EPSG code and its name.
+    public abstract class CoordinateSystemClass : ISpatialReference
     {
-        public ProjectedCoordinateSystemClass(int code)
+        protected CoordinateSystemClass(int code)
         {
             FactoryCode = code;
         }
@@ -53,6 +65,16 @@ namespace ESRI.ArcGIS.Geometry
         {
             get { return "EPSG:" + FactoryCode; }
         }
+    }
+
+    public class GeographicCoordinateSystemClass : CoordinateSystemClass, IGeographicCoordinateSystem
+    {
+        public GeographicCoordinateSystemClass(int code) : base(code) { }
+    }
+
+    public class ProjectedCoordinateSystemClass : CoordinateSystemClass, IProjectedCoordinateSystem
+    {
+        public ProjectedCoordinateSystemClass(int code) : base(code) { }
     }
 
     public class UnknownCoordinateSystemClass : ISpatialReference
@@ -134,6 +156,7 @@ namespace ESRI.ArcGIS.Geometry
         bool Overlaps(IGeometry other);
         bool Crosses(IGeometry other);
         bool Within(IGeometry other);
+        bool Touches(IGeometry other);
     }
 
     public interface ITopologicalOperator
@@ -213,6 +236,7 @@ namespace ESRI.ArcGIS.Geometry
         public bool Overlaps(IGeometry other) => other != null && Nts.ToNts(this).Overlaps(Nts.ToNts(other));
         public bool Crosses(IGeometry other) => other != null && Nts.ToNts(this).Crosses(Nts.ToNts(other));
         public bool Within(IGeometry other) => other != null && Nts.ToNts(this).Within(Nts.ToNts(other));
+        public bool Touches(IGeometry other) => other != null && Nts.ToNts(this).Touches(Nts.ToNts(other));
 
         public virtual void Simplify()
         {
