@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
@@ -24,9 +25,10 @@ namespace gView.ArcGis.Geodatabase.Tests
             { "areas", "'features':[" + Feature(1, "'KIND':'k'", "Polygon", "[[[0,0],[10,0],[10,10],[0,10],[0,0]]]") + "]" },
             { "groups", "'features':[" + Feature(1, "'KIND':'g'", "MultiPoint", "[[1,1],[2,2]]") + "]" },
             { "parcels", "'features':[" + Feature(1, "'KIND':'p'", "MultiPolygon", "[[[[0,0],[1,0],[1,1],[0,0]]],[[[2,2],[3,2],[3,3],[2,2]]]]") + "]" },
+            { "many", "'features':[" + string.Join(",", Enumerable.Range(1, 3000).Select(i => Feature(i, "", "Point", "[" + i + ",0]"))) + "]" },
         };
 
-        public static string Feature(int id, string properties, string type, string coordinates)
+        private static string Feature(int id, string properties, string type, string coordinates)
         {
             return "{'type':'Feature','id':" + id + ",'properties':{" + properties + "},'geometry':{'type':'" + type + "','coordinates':" + coordinates + "}}";
         }

@@ -157,15 +157,10 @@ namespace gView.ArcGis.Geodatabase.Tests
         [Fact]
         public void EditCursor_SkipsALongRunOfDeletedFeaturesWithoutDeepening()
         {
-            string folder = Fixture.Folder();
-            File.WriteAllText(Path.Combine(folder, "many.geojson"), ("{'type':'FeatureCollection','features':[" + string.Join(",", Enumerable.Range(1, 3000).Select(i => Fixture.Feature(i, "", "Point", "[" + i + ",0]"))) + "]}").Replace('\'', '"'));
-            gvFeatureWorkspace workspace = Fixture.Open(folder);
+            gvFeatureWorkspace workspace = Fixture.Open(Fixture.Folder("many"));
             IFeatureClass many = workspace.OpenFeatureClass("many");
             workspace.StartEditing(false);
-            ISet all = new SetClass();
-            foreach (IFeature f in Fixture.All(many.Search(null, false)))
-                all.Add(f);
-            ((IFeatureEdit)many.GetFeature(1)).DeleteSet(all);
+            ((IFeatureEdit)many.GetFeature(1)).DeleteSet(Fixture.Set(Fixture.All(many.Search(null, false)).ToArray()));
 
             // A small stack shows a reader that deepens with each skipped feature.
             List<IFeature> left = null;
