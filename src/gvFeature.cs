@@ -344,7 +344,7 @@ namespace gView.ArcGis.Geodatabase
 
         /// <summary>
         /// This only handles a point cutting a polyline; any other pairing throws
-        /// ArgumentException. y is the station of the point along the line.
+        /// ArgumentException. The station is the point's distance along the line.
         /// </summary>
         public ESRI.ArcGIS.esriSystem.ISet Split(ESRI.ArcGIS.Geometry.IGeometry Point)
         {
@@ -356,8 +356,8 @@ namespace gView.ArcGis.Geodatabase
                 gView.Framework.Geometry.IPolyline line =
                     Proxy.To_gView(_geom) as gView.Framework.Geometry.IPolyline;
 
-                double x, y;
-                gView.Framework.Geometry.IPoint p2 = Algorithm.Point2PolylineDistance(line, p, out x, out y);
+                double dist, station;
+                gView.Framework.Geometry.IPoint p2 = Algorithm.Point2PolylineDistance(line, p, out dist, out station);
                 if (p2 == null)
                     throw new Exception("Can't split with this point!");
 
@@ -370,8 +370,8 @@ namespace gView.ArcGis.Geodatabase
 
                 // For a 100-unit line cut at station 40, this feature keeps 0 to 40 and the new
                 // feature gets 40 to the end. The double.MaxValue bound takes the line to its end.
-                gView.Framework.Geometry.IPolyline line1 = Algorithm.PolylineSplit(line, 0, y);
-                gView.Framework.Geometry.IPolyline line2 = Algorithm.PolylineSplit(line, y, double.MaxValue);
+                gView.Framework.Geometry.IPolyline line1 = Algorithm.PolylineSplit(line, 0, station);
+                gView.Framework.Geometry.IPolyline line2 = Algorithm.PolylineSplit(line, station, double.MaxValue);
 
                 gvFeature fNew = (gvFeature)_fClass.CreateFeature();
                 // All attributes except OID and geometry are copied, so the new feature keeps its

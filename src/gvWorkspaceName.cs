@@ -109,16 +109,16 @@ namespace gView.ArcGis.Geodatabase
             }
         }
 
-        private string m_wksfGuid;
+        private string m_wksfProgID;
         public string WorkspaceFactoryProgID
         {
             get
             {
-                return m_wksfGuid;
+                return m_wksfProgID;
             }
             set
             {
-                m_wksfGuid = value;
+                m_wksfProgID = value;
             }
         }
 
@@ -178,12 +178,12 @@ namespace gView.ArcGis.Geodatabase
 
             String cs = sh.readString();
             // Throws if the stored text is not a valid Guid.
-            Guid wksfGuid = new Guid(sh.readString());
+            Guid pluginGuid = new Guid(sh.readString());
 
             PropertySet ps = new PropertySet();
             ps.SetProperty("connectionstring", cs);
             // Keys must match those Config reads: "connectionstring" and "guid".
-            ps.SetProperty("guid", wksfGuid);
+            ps.SetProperty("guid", pluginGuid);
 
             _config = new Config(ps);
             // Rebuilt here because the public constructor leaves the browse name empty.
