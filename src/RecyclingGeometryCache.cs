@@ -158,8 +158,7 @@ namespace gView.ArcGis.Geodatabase
                 }
                 else
                 {
-                    IRing r = new RingClass();
-                    return r;
+                    return new RingClass();
                 }
             }
         }

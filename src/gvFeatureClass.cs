@@ -255,8 +255,7 @@ namespace gView.ArcGis.Geodatabase
 
         public int FindField(string Name)
         {
-            int index = Fields.FindField(Name);
-            return index;
+            return Fields.FindField(Name);
         }
 
         public IFeature GetFeature(int ID)
@@ -782,8 +781,7 @@ namespace gView.ArcGis.Geodatabase
         /// </summary>
         public IRow GetRow(int OID, ISpatialReference SpatialReference)
         {
-            IRow row = this.GetFeature(OID);
-            return row;
+            return this.GetFeature(OID);
         }
 
         public ICursor GetRows(object oids, bool Recycling, ISpatialReference SpatialReference)
