@@ -20,7 +20,6 @@ namespace gView.ArcGis.Geodatabase
         private gView.Framework.Data.IFeatureClass _fc;
         private gvFeatureDataset _ds;
         private ISelectionSet _selSet;
-        private IFeatureCursor _featureCursor;
         private IFields _fields;
         private ISpatialReference _spaRef;
         internal esriGeometryType _defaultGeometryType = esriGeometryType.esriGeometryAny;
@@ -371,14 +370,10 @@ namespace gView.ArcGis.Geodatabase
         {
             lock (lockThis)
             {
-                // The last search cursor is kept per class; an earlier cursor stays open for the
-                // caller still reading it.
-
-                // The filter is converted separately in each branch; a null filter is passed
-                // through to the cursor.
-                _featureCursor = (!((IWorkspaceEdit)_ds.Workspace).IsBeingEdited()) ? (IFeatureCursor)new gvFeatureCursor(this, _fc, Proxy.To_gView(this, Filter), Recycling) : (IFeatureCursor)new gvEditsessionFeatureCursor(this, _fc, Proxy.To_gView(this, Filter), Recycling);
-
-                return _featureCursor;
+                // Each Search gives a new cursor; an earlier one stays open for the caller still
+                // reading it. The filter is converted separately in each branch; a null filter is
+                // passed through to the cursor.
+                return (!((IWorkspaceEdit)_ds.Workspace).IsBeingEdited()) ? (IFeatureCursor)new gvFeatureCursor(this, _fc, Proxy.To_gView(this, Filter), Recycling) : (IFeatureCursor)new gvEditsessionFeatureCursor(this, _fc, Proxy.To_gView(this, Filter), Recycling);
             }
         }
 
@@ -399,8 +394,7 @@ namespace gView.ArcGis.Geodatabase
                     _selSet = new gvSelectionSet(this);
                     try
                     {
-                        // This Search call replaces the class's kept search cursor; a cursor an
-                        // earlier Search returned stays open.
+                        // A cursor an earlier Search returned stays open.
                         IFeatureCursor fCursor = this.Search(QueryFilter, true);
                         do
                         {
@@ -451,8 +445,7 @@ namespace gView.ArcGis.Geodatabase
         {
             lock (lockThis)
             {
-                // Update returns a plain read cursor of the same kind Search uses, but it is not
-                // kept in the shared field, so it is never disposed by a later Search.
+                // Update returns a plain read cursor of the same kind Search uses.
                 return (!((IWorkspaceEdit)_ds.Workspace).IsBeingEdited()) ? (IFeatureCursor)new gvFeatureCursor(this, _fc, Proxy.To_gView(this, QueryFilter), Recycling) : (IFeatureCursor)new gvEditsessionFeatureCursor(this, _fc, Proxy.To_gView(this, QueryFilter), Recycling);
             }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using ESRI.ArcGIS.Geodatabase;
-using System.Runtime.InteropServices;
 
 namespace gView.ArcGis.Geodatabase
 {
